@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace TalbeMex
 {
@@ -104,6 +105,12 @@ namespace TalbeMex
 
         private void StartMessageServer()
         {
+            // Loads libMessageServer.so (MessageServer.dll on Windows) from beside this assembly
+            hMessageServer = NativeLibrary.Load("MessageServer", typeof(TalbeMex).Assembly, null);
+            messageCallback = OnMessage;
+            RegisterMessageCallback register = Marshal.GetDelegateForFunctionPointer<RegisterMessageCallback>(
+                NativeLibrary.GetExport(hMessageServer, "RegisterMessageCallback"));
+            MessageServerUp = register(messageCallback) != 0;
         }
         // Returns reference to RTE API log
         public virtual List<QualevoRteMessage> GetQualevoRteMessages()
@@ -281,6 +288,13 @@ namespace TalbeMex
         // Dispose function
         protected virtual void Dispose(bool disposing)
         {
+            // Unload the message server library
+            if (hMessageServer != IntPtr.Zero)
+            {
+                NativeLibrary.Free(hMessageServer);
+                hMessageServer = IntPtr.Zero;
+            }
+            MessageServerUp = false;
         }
 
         public void Dispose() {
