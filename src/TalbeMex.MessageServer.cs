@@ -26,6 +26,13 @@ namespace TalbeMex
             Dispose(false);
         }
 
+        // Saves the user specified exception configuration
+        public void SetExceptionConfiguration(bool throwInnerException, bool throwRegularException)
+        {
+            this.throwInnerException = throwInnerException;
+            this.throwRegularException = throwRegularException;
+        }
+
         // Adds a message reported by the message server to the log
         private void OnMessage(int severity, int msgId, string msgText)
         {
@@ -41,7 +48,38 @@ namespace TalbeMex
             {
                 StartMessageServer();
             }
+            int first;
+            lock (mutex)
+            {
+                first = m_MessageList.Count;
+            }
             Marshal.GetDelegateForFunctionPointer<RunDd>(NativeLibrary.GetExport(hMessageServer, "RunDd"))(DdPath);
+
+            // The first error of this run whose kind the user configured is raised; the log keeps it
+            lock (mutex)
+            {
+                for (int i = first; i < m_MessageList.Count; i++)
+                {
+                    QualevoRteMessage msg = m_MessageList[i];
+                    // ERR_INTERNAL_X is ERR_X plus 4
+                    Severity severity = msg.severity > Severity.ERR_FATAL ? msg.severity - 4 : msg.severity;
+                    if (severity < Severity.ERR_ERROR)
+                    {
+                        continue;
+                    }
+                    if (isInnerException(msg.msgId))
+                    {
+                        if (throwInnerException)
+                        {
+                            throw new QualevoInnerException();
+                        }
+                    }
+                    else if (throwRegularException)
+                    {
+                        throw new QualevoRegularException();
+                    }
+                }
+            }
         }
 
         public bool GetNumberOfQualevoMessages(ref int numberOfMessages)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -65,6 +66,38 @@ namespace TalbeMex.Tests
 
             rte.Dispose();
             Assert.False(rte.GetNumberOfQualevoMessages(ref count));
+        }
+
+        // Runs a DD file with the given configuration and returns what Run raised, if anything
+        private static Exception RunConfigured(bool inner, bool regular, params string[] lines)
+        {
+            using TalbeMex rte = new TalbeMex();
+            rte.SetExceptionConfiguration(inner, regular);
+            Exception raised = Record.Exception(() => rte.Run(Dd(lines)));
+            Assert.Equal(lines.Length, rte.GetQualevoRteMessages().Count);
+            return raised;
+        }
+
+        [Fact]
+        public void RunRaisesTheConfiguredKindOfError()
+        {
+            Assert.IsType<QualevoInnerException>(RunConfigured(true, false, "2 10008 inner error"));
+            Assert.Null(RunConfigured(false, true, "2 10008 inner error"));
+            Assert.IsType<QualevoRegularException>(RunConfigured(false, true, "0 5 note", "3 500 regular fatal"));
+            Assert.IsType<QualevoRegularException>(RunConfigured(false, true, "6 500 internal error"));
+            Assert.Null(RunConfigured(true, true, "0 10008 note", "1 500 warning", "4 10008 internal note", "5 500 internal warning"));
+        }
+
+        [Fact]
+        public void SecondRunDoesNotRaiseForTheFirstRunsErrors()
+        {
+            using TalbeMex rte = new TalbeMex();
+            rte.SetExceptionConfiguration(true, true);
+            Assert.Throws<QualevoInnerException>(() => rte.Run(Dd("2 10008 inner error")));
+            rte.Run(Dd("0 1 note"));
+            int count = 0;
+            Assert.True(rte.GetNumberOfQualevoMessages(ref count));
+            Assert.Equal(2, count);
         }
     }
 }
